@@ -1,0 +1,6 @@
+namespace iikoServiceControl.Models
+{
+    class HtmlDocument
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace iikoServiceControl.Models
+{
+    public class InstanceVersion
+    {
+        public string Version { get; set; }
+    }
+}

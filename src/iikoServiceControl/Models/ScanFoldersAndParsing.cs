@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace iikoServiceControl.Models
+{
+    class ScanFoldersAndParsing
+    {
+        public static List<Params> ListTXT = new List<Params>();
+        public static List<Params> ListTXT2 = new List<Params>();
+        public static List<Params> ListTXT3 = new List<Params>();
+        public static List<Params> ListTXT4 = new List<Params>();
+        private static void ExampleQueryOfParsing()
+        {
+            ParsingParams(@"C:\Program Files\iiko\iikoRMS\Server\config\resto.properties", 0, '=', ListTXT);
+            ParsingParams(@"C:\Program Files\iiko\iikoRMS\Server\data\LicenseText.txt", 5, ':', ListTXT2);
+            ParsingParams(@"C:\Program Files\iiko\iikoRMS\Server\exploded\update\updates.ini", 0, '=', ListTXT3);
+            ParsingParams(@"C:\Program Files\iiko\iikoRMS\Server\Tomcat9\conf\server.xml", 0, '=', ListTXT4);
+            EditParams(@"C:\Program Files\iiko\iikoRMS\Server\Tomcat9\conf\server.xml", "<Connector port", "\"8080\"", ListTXT4);
+        }
+
+        private static void ParsingParams(string path , int countOfLinesRead, char splitSymbol, List<Params> ParamsList)
+        {
+            if (ParamsList == null)
+            {
+                ParamsList = new List<Params>();
+            }
+            else
+            {
+                ParamsList.Clear();
+            }
+            string[] txtLines = File.ReadAllLines(path);
+            int countLine = 1;
+            //parsing the file   
+            foreach (string line in txtLines)
+            {
+
+                if (line.Contains(splitSymbol))
+                {
+                    string[] strokaParams = line.Split(splitSymbol);
+                    Params paramsName = new Params
+                    {
+                        paramsName = strokaParams[0],
+                        value = strokaParams[1]
+                    };
+                    ParamsList.Add(paramsName);
+                    if (countOfLinesRead != 0)
+                    {
+                        if (countLine == countOfLinesRead)
+                        {
+                            break;
+                        }
+                        else
+                        {
+                            countLine += 1;
+                        }
+                    }
+                }
+            }
+        }
+
+        private static void EditParams(string path, string param, string newValue, List<Params> ParamsList)
+        {
+            string item = string.Empty;
+            using (StreamReader sr = File.OpenText(path))
+            {
+                item = sr.ReadToEnd();
+            }
+
+            //This the string with your value to replace
+            Params replacedParams = ParamsList.Find(x => x.paramsName.Contains(param));
+
+            item = item.Replace(replacedParams.paramsName + "=" + replacedParams.value, (replacedParams.paramsName + "=" + newValue));
+
+            using (StreamWriter sw = new StreamWriter(path))
+            {
+                sw.Write(item);
+            }
+
+            replacedParams.value = newValue;
+        }
+
+       
+    }
+
+    class Params
+    {
+        public string paramsName { get; set; }
+        public string value { get; set; }
+    }
+
+}
