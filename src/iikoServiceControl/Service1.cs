@@ -34,7 +34,7 @@ namespace iikoServiceControl
             {
                 //Получение пути нахождения exe файла службы.
                 System.Diagnostics.Process Process = Process.GetCurrentProcess();
-                FileInfo GetPath = new FileInfo(Process.MainModule.FileName);
+                FileInfo GetPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 ServicePath = GetPath.DirectoryName;
                 FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(GetPath.FullName);
                 Version = myFileVersionInfo.ProductVersion;

@@ -17,6 +17,10 @@ namespace iikoServiceControl.Models
         public static bool AutoUpdate;
 
         public static Guid InstanceGuid;
+
+        public static string ServerUrl;
+
+        public static string TelegramApiUrl;
        
         public static void Read()
         {
@@ -46,13 +50,23 @@ namespace iikoServiceControl.Models
                 if (!ConfigurationManager.AppSettings.AllKeys.Contains("AutoUpdate"))
                 {
                     CreateParams("AutoUpdate", "true");
-                }                
+                }
+                if (!ConfigurationManager.AppSettings.AllKeys.Contains("ServerUrl"))
+                {
+                    CreateParams("ServerUrl", "https://chatbot.example");
+                }
+                if (!ConfigurationManager.AppSettings.AllKeys.Contains("TelegramApiUrl"))
+                {
+                    CreateParams("TelegramApiUrl", "https://api.telegram.org");
+                }
                
                 telegramBotToken = ConfigurationManager.AppSettings["TelegramBotToken"];
                 RabbittCheckFrequency = double.Parse(ConfigurationManager.AppSettings["RabbittCheckFrequency"]);
                 KeepLogsDays = int.Parse(ConfigurationManager.AppSettings["KeepLogsDays"]);
                 AutoUpdate = bool.Parse(ConfigurationManager.AppSettings["AutoUpdate"]);
                 InstanceGuid = Guid.Parse(ConfigurationManager.AppSettings["InstanceGuid"]);
+                ServerUrl = ConfigurationManager.AppSettings["ServerUrl"];
+                TelegramApiUrl = ConfigurationManager.AppSettings["TelegramApiUrl"];
 
                 if(InstanceGuid == Guid.Empty)
                 {

@@ -2,6 +2,7 @@ using iikoServiceControl.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading.Tasks;
@@ -18,7 +19,7 @@ namespace iikoServiceControl.Models
             try
             {
                 string json = JsonConvert.SerializeObject(new SendService(ConvertToIikoServicesList(IikoService.ServicesList)));
-                string Querie = @"https://chatbot.example/iikoServiceControl/Instance/infoUpdates";
+                string Querie = AppConfig.ServerUrl + "/iikoServiceControl/Instance/infoUpdates";
                 string response = await Task.Run(() => Post(Querie, "application/json", json));
                 Logger.Info(response);
                 var serviceInfo = JsonConvert.DeserializeObject<InstanceVersion>(response);
@@ -49,8 +50,38 @@ namespace iikoServiceControl.Models
             try
             {
                 string json = JsonConvert.SerializeObject(new SendService(new IikoServiceToSent(serviceInfo),errorText));
-                string Querie = @"https://chatbot.example/iikoServiceControl/error/updates";
+                string Querie = AppConfig.ServerUrl + "/iikoServiceControl/error/updates";
                 await Task.Run(() => Post(Querie, "application/json", json));
+            }
+            catch (Exception e)
+            {
+                Logger.Warning(JsonConvert.SerializeObject(e));
+            }
+        }
+        /// <summary>
+        /// Загрузка новой сборки службы с сервера, её установка и перезапуск службы
+        /// </summary>
+        public static void Update()
+        {
+            try
+            {
+                string exePath = Service1.ServicePath + "\\iikoServiceControl.exe";
+                using (WebClient webClient = new WebClient())
+                {
+                    webClient.DownloadFile(AppConfig.ServerUrl + "/iikoServiceControl/Instance/download", exePath + ".new");
+                }
+                string newVersion = FileVersionInfo.GetVersionInfo(exePath + ".new").ProductVersion;
+                if (new Version(newVersion) <= new Version(Service1.Version))
+                {
+                    File.Delete(exePath + ".new");
+                    Logger.Info("Установлена последняя версия сборки - " + Service1.Version);
+                    return;
+                }
+                File.Delete(exePath + ".old");
+                File.Move(exePath, exePath + ".old");
+                File.Move(exePath + ".new", exePath);
+                Logger.Info("Служба обновлена с версии " + Service1.Version + " до " + newVersion + ", перезапуск службы");
+                Process.Start(new ProcessStartInfo("cmd", "/c net stop iikoServiceControl & net start iikoServiceControl") { UseShellExecute = false, CreateNoWindow = true });
             }
             catch (Exception e)
             {
