@@ -50,7 +50,7 @@ namespace iikoServiceControl.Models
                 if (!ConfigurationManager.AppSettings.AllKeys.Contains("AutoUpdate"))
                 {
                     CreateParams("AutoUpdate", "true");
-                }
+                }                
                 if (!ConfigurationManager.AppSettings.AllKeys.Contains("ServerUrl"))
                 {
                     CreateParams("ServerUrl", "https://chatbot.example");
