@@ -28,8 +28,7 @@ namespace Stubs
         {
             lock (updates)
             {
-                lastId++;
-                updates.Add(new JObject { ["update_id"] = lastId, ["message"] = Message(chatId, text, false) });
+                updates.Add(new JObject { ["update_id"] = Interlocked.Increment(ref lastId), ["message"] = Message(chatId, text, false) });
                 Monitor.PulseAll(updates);
             }
         }
