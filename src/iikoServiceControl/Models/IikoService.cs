@@ -32,23 +32,25 @@ namespace iikoServiceControl.Models
                 }
                 string answer;
                 //Авторизация в веб-интерфейсе
-                while (!service.IsAuthorizedInWebInterface)
+                if (!service.IsAuthorizedInWebInterface)
                 {
-                    HttpStatusCode loginStatus;
+                    string refusal = null;
                     try
                     {
-                        loginStatus = Request(service, "POST", "/resto/j_spring_security_check", "j_username=" + Uri.EscapeDataString(service.IikoLogin) + "&j_password=" + Uri.EscapeDataString(service.IikoPass), out answer);
+                        HttpStatusCode loginStatus = Request(service, "POST", "/resto/j_spring_security_check", "j_username=" + Uri.EscapeDataString(service.IikoLogin) + "&j_password=" + Uri.EscapeDataString(service.IikoPass), out answer);
+                        if (loginStatus != HttpStatusCode.OK)
+                        {
+                            refusal = "Ошибка авторизации в веб-интерфейсе iiko (" + (int)loginStatus + "), проверьте логин и пароль";
+                        }
                     }
                     catch (WebException e)
                     {
-                        service.ServiceStatus = "Сервер не отвечает: " + e.Message;
-                        Logger.Error(service, service.ServiceName + ": " + service.ServiceStatus);
-                        return;
+                        refusal = "Сервер не отвечает: " + e.Message;
                     }
-                    if (loginStatus != HttpStatusCode.OK)
+                    if (refusal != null)
                     {
-                        service.ServiceStatus = "Ошибка авторизации в веб-интерфейсе iiko (" + (int)loginStatus + "), проверьте логин и пароль";
-                        Logger.Error(service, service.ServiceName + ": " + service.ServiceStatus);
+                        service.ServiceStatus = refusal;
+                        Logger.Error(service, service.ServiceName + ": " + refusal);
                         return;
                     }
                     service.IsAuthorizedInWebInterface = true;
