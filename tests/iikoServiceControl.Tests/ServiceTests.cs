@@ -145,6 +145,20 @@ namespace iikoServiceControl.Tests
         }
 
         [Fact]
+        public void EditParamsChangesOnlyTheValueOfLineWithSeveralSeparators()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "<Connector port=\"8080\" protocol=\"HTTP/1.1\" />\ndb.url=jdbc:h2:x;MODE=PostgreSQL\n");
+            Type parsing = typeof(Service1).Assembly.GetType("iikoServiceControl.Models.ScanFoldersAndParsing");
+            object list = parsing.GetField("ListTXT4").GetValue(null);
+            BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
+            parsing.GetMethod("ParsingParams", flags).Invoke(null, new object[] { path, 0, '=', list });
+            parsing.GetMethod("EditParams", flags).Invoke(null, new object[] { path, "<Connector port", "\"8090\"", list });
+            parsing.GetMethod("EditParams", flags).Invoke(null, new object[] { path, "db.url", "jdbc:h2:y", list });
+            Assert.Equal("<Connector port=\"8090\" protocol=\"HTTP/1.1\" />\ndb.url=jdbc:h2:y\n", File.ReadAllText(path));
+        }
+
+        [Fact]
         public void UpdateInstallsOnlyNewerBuild()
         {
             string exe = Path.Combine(Stands.Prepare(), "iikoServiceControl.exe");

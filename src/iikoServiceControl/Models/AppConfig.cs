@@ -117,6 +117,8 @@ namespace iikoServiceControl.Models
         private static void CreateParams(string paramsName, string paramsValue)
         {
             Configuration configuration = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            //Add дописывает значение через запятую к уже имеющемуся ключу
+            configuration.AppSettings.Settings.Remove(paramsName);
             configuration.AppSettings.Settings.Add(paramsName, paramsValue);
             configuration.Save(ConfigurationSaveMode.Full);
             ConfigurationManager.RefreshSection("appSettings");

@@ -38,11 +38,13 @@ namespace iikoServiceControl.Models
 
                 if (line.Contains(splitSymbol))
                 {
-                    string[] strokaParams = line.Split(splitSymbol);
+                    string[] strokaParams = line.Split(new[] { splitSymbol }, 2);
+                    //Значение в кавычках (атрибут XML) - до закрывающей кавычки, иначе до конца строки
+                    int quoteEnd = strokaParams[1].StartsWith("\"") ? strokaParams[1].IndexOf('"', 1) : -1;
                     Params paramsName = new Params
                     {
                         paramsName = strokaParams[0],
-                        value = strokaParams[1]
+                        value = quoteEnd > 0 ? strokaParams[1].Substring(0, quoteEnd + 1) : strokaParams[1]
                     };
                     ParamsList.Add(paramsName);
                     if (countOfLinesRead != 0)
