@@ -33,10 +33,9 @@ namespace iikoServiceControl
             try
             {
                 //Получение пути нахождения exe файла службы.
-                System.Diagnostics.Process Process = Process.GetCurrentProcess();
-                FileInfo GetPath = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
-                ServicePath = GetPath.DirectoryName;
-                FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(GetPath.FullName);
+                FileInfo exeFile = new FileInfo(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                ServicePath = exeFile.DirectoryName;
+                FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(exeFile.FullName);
                 Version = myFileVersionInfo.ProductVersion;
 
                 Logger.NewRequestMain();
