@@ -22,10 +22,10 @@ namespace iikoServiceControl.Models
                 string Querie = AppConfig.ServerUrl + "/iikoServiceControl/Instance/infoUpdates";
                 string response = await Task.Run(() => Post(Querie, "application/json", json));
                 Logger.Info(response);
-                var serviceInfo = JsonConvert.DeserializeObject<InstanceVersion>(response);
-                if(serviceInfo.Version != "" && serviceInfo.Version.Contains(".") && serviceInfo.Version != Service1.Version)
+                var instanceVersion = JsonConvert.DeserializeObject<InstanceVersion>(response);
+                if(instanceVersion.Version != "" && instanceVersion.Version.Contains(".") && instanceVersion.Version != Service1.Version)
                 {
-                    var arrV = serviceInfo.Version.Split('.');
+                    var arrV = instanceVersion.Version.Split('.');
                     var arrVC = Service1.Version.Split('.');
                     for (int i = 0; i < 3; i++)
                     {
@@ -121,16 +121,13 @@ namespace iikoServiceControl.Models
                 if (Json != null)
                 {
 
-                    Stream streamWriter = httpWebRequest.GetRequestStream();
-                    StreamWriter sw = new StreamWriter(streamWriter);
+                    StreamWriter sw = new StreamWriter(httpWebRequest.GetRequestStream());
                     sw.Write(Json); sw.Close();
                 }
                 HttpWebResponse httpResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-                Stream stream = httpResponse.GetResponseStream();
-                StreamReader streamToString = new StreamReader(stream);
-                string TypeConfirmation = streamToString.ReadToEnd();
+                StreamReader streamToString = new StreamReader(httpResponse.GetResponseStream());
+                response = streamToString.ReadToEnd();
                 streamToString.Close();
-                response = TypeConfirmation;
             }
             catch (WebException e)
             {
