@@ -83,13 +83,13 @@ namespace iikoServiceControl.Models
                 {
                     if (item.Contains("tomcat-chatName_"))
                     {
-                        var itemMas = item.Split('_').ToArray();
+                        var itemMas = item.Split('_');
                         tomcatNumbers.Add(int.Parse(itemMas[1]));
                     }
                 }
                 foreach (var item in tomcatNumbers)
                 {
-                    string[] mas = ConfigurationManager.AppSettings["tomcat-chatName_" + item].Split(';').ToArray();
+                    string[] mas = ConfigurationManager.AppSettings["tomcat-chatName_" + item].Split(';');
                     paramsForLog += "\ntomcat-chatName_" + item + " " + mas[0] + " " + mas[1] + " " + mas[2] + " " + "***" + " " + mas[4] + " " + mas[5] + " " + mas[6] + " " + mas[7] + ";";
                     ServiceInfo service = new ServiceInfo();
                     service.ServiceName = mas[0];
