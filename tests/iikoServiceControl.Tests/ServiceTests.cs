@@ -150,7 +150,7 @@ namespace iikoServiceControl.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "<Connector port=\"8080\" protocol=\"HTTP/1.1\" />\ndb.url=jdbc:h2:x;MODE=PostgreSQL\n");
             Type parsing = typeof(Service1).Assembly.GetType("iikoServiceControl.Models.ScanFoldersAndParsing");
-            object list = parsing.GetField("ListTXT4").GetValue(null);
+            object list = parsing.GetField("ListServerXml").GetValue(null);
             BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
             parsing.GetMethod("ParsingParams", flags).Invoke(null, new object[] { path, 0, '=', list });
             parsing.GetMethod("EditParams", flags).Invoke(null, new object[] { path, "<Connector port", "\"8090\"", list });
