@@ -90,10 +90,10 @@ namespace iikoServiceControl.Models
                 }
                 else if (param == "Warning")
                 {
-                    string error = Service1.ServicePath + "\\Logs\\Warning-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
+                    string warning = Service1.ServicePath + "\\Logs\\Warning-Log_" + DateTime.Today.ToString("dd-MM-yyyy") + ".log";
                     //Запись лога предупреждений
-                    using (StreamWriter writerError = new StreamWriter(error, true, Encoding.Default))
-                        writerError.WriteLineAsync(LogText).Wait();
+                    using (StreamWriter writerWarning = new StreamWriter(warning, true, Encoding.Default))
+                        writerWarning.WriteLineAsync(LogText).Wait();
                 }
                 //Запись в общий лог
                 using (StreamWriter writer = new StreamWriter(path, true, Encoding.Default)) writer.WriteLineAsync(LogText).Wait();
